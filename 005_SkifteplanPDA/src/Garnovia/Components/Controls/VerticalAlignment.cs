@@ -1,0 +1,7 @@
+namespace Garnovia.Components.Controls
+{
+    public enum VerticalAlignment
+    {
+        Top, Middle, Bottom
+    }
+}
