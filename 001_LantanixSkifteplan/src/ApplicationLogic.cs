@@ -45,7 +45,7 @@ namespace Lantanix.Skifteplan
             dataset = new DataSet();
 
             // Read XML schema
-            string fileName = path + "\\SkifteplanDataSet.xsd";
+            string fileName = System.IO.Path.Combine(path, "SkifteplanDataSet.xsd");
             dataset.ReadXmlSchema(fileName);
         }
 

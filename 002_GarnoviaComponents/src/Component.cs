@@ -157,7 +157,7 @@ namespace Garnovia.Components
 			{
 				try
 				{
-					InternalDataSet.WriteXml( path+"\\"+this.name+".xml");
+					InternalDataSet.WriteXml(System.IO.Path.Combine(path,this.name+".xml"));
 				}
 				catch (Exception e)
 				{
@@ -180,7 +180,7 @@ namespace Garnovia.Components
 						table.Clear();
 					}
 
-					InternalDataSet.ReadXml( path+"\\"+this.name+".xml");
+					InternalDataSet.ReadXml(System.IO.Path.Combine(path,this.name+".xml"));
 					InternalDataSet.EnforceConstraints=true;
 				}
 				catch (Exception e)

@@ -7,6 +7,16 @@ namespace Garnovia.Components
 {
 	public class Log
 	{
+		/// <summary>
+		/// Nivåer for Component.Log: 1 kritisk feil, 2 feil/advarsel, 3-10 informasjon
+		/// </summary>
+		public class Level
+		{
+			public const int Error=2;
+			public const int Warning=2;
+			public const int Finer=9;
+		}
+
 		public int logLevel=1;
 		string logFilePath="";
 
@@ -15,8 +25,7 @@ namespace Garnovia.Components
 
 		public Log(string logFilePath, int logLevel)
 		{
-			string[] path=logFilePath.Split(new Char[] { '\\' });
-			string path2=String.Join("\\",path,0,path.Length-1);
+			string path2=Path.GetDirectoryName(logFilePath);
 
 			// Make sure path exists
 			if (! Directory.Exists(path2))

@@ -26,7 +26,7 @@ namespace Garnovia.Components
 
         public void UpdateFileInfo(String path)
         {
-            this.fileInfoHashTable[path.ToLower()] = new FileInfo(path.ToLower());
+            this.fileInfoHashTable[path.ToLower()] = new FileInfo(path);
         }
 
         public override void Execute()
@@ -40,10 +40,10 @@ namespace Garnovia.Components
                 if (this.fileInfoHashTable[aktuellFil.ToLower()] == null)
                 {
                     //Legg til ny fil å overvåke
-                    this.fileInfoHashTable[aktuellFil.ToLower()] = new FileInfo(aktuellFil.ToLower());
+                    this.fileInfoHashTable[aktuellFil.ToLower()] = new FileInfo(aktuellFil);
                 }
                 oldFileInfo = (FileInfo)this.fileInfoHashTable[aktuellFil.ToLower()];
-                newFileInfo = new FileInfo(aktuellFil.ToLower());
+                newFileInfo = new FileInfo(aktuellFil);
 
                 if (oldFileInfo.LastWriteTime != newFileInfo.LastWriteTime)
                 {
