@@ -93,7 +93,7 @@ namespace Lantanix.Skifteplan
 
             foreach (DataRow row in rows)
             {
-                dt.Rows.Add(CreateDataRowCopy(row));
+                dt.ImportRow(row);
             }
 
             return dt;

@@ -1,0 +1,67 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Garnovia.Components.Controls;
+using SkifteplanPDA;
+using Xunit;
+
+public class MainFormTests
+{
+	string folder = TestData.NewFolder();
+
+	static int[] Ids(DataRow[] rows)
+	{
+		return rows.Select(r => (int)r["ID"]).ToArray();
+	}
+
+	/// <summary>
+	/// Lets the form's timer run until done() or the seconds have passed
+	/// </summary>
+	static void Pump(Func<bool> done, int seconds)
+	{
+		DateTime end = DateTime.Now.AddSeconds(seconds);
+		while (!done() && DateTime.Now < end)
+		{
+			Application.DoEvents();
+			System.Threading.Thread.Sleep(20);
+		}
+	}
+
+	[Fact]
+	public void ATapOnASkifteTogglesItsSelection()
+	{
+		MainForm form = Program.Start(folder);
+		CEGrid grid = TestData.Find<CEGrid>(TestData.Find<TabPage>(form, "Skifter"));
+
+		TestData.Tap(grid, 30, 16 + 16 + 8);
+		TestData.Tap(grid, 30, 16 + 3 * 16 + 8);
+		Assert.Equal(new[] { 2, 4 }, Ids(form.SelectedSkifter));
+		Assert.True(grid.IsRowSelected(1));
+
+		TestData.Tap(grid, 30, 16 + 16 + 8);
+		Assert.Equal(new[] { 4 }, Ids(form.SelectedSkifter));
+	}
+
+	[Fact]
+	public void LagreWritesThePlanAndANewPlanIsLoadedWhileRunning()
+	{
+		string file = Path.Combine(folder, "skifteplan.xml");
+		MainForm form = Program.Start(folder);
+		CEGrid grid = TestData.Find<CEGrid>(TestData.Find<TabPage>(form, "Skifter"));
+		TestData.Tap(grid, 30, 16 + 8);
+		form.SelectedSkifter[0]["Navn"] = "Lagret";
+		form.Menu.MenuItems[0].PerformClick();
+		Assert.Contains("Lagret", File.ReadAllText(file));
+
+		form.Show();
+		Pump(() => false, 3);
+		File.WriteAllText(file, File.ReadAllText(file).Replace("Lagret", "Ny plan"));
+		File.SetLastWriteTime(file, DateTime.Now.AddMinutes(1));
+		Pump(() => form.SelectedSkifter[0]["Navn"].ToString() == "Ny plan", 10);
+		form.Close();
+
+		Assert.Equal("Ny plan", form.SelectedSkifter[0]["Navn"]);
+	}
+}
