@@ -35,12 +35,12 @@ public class MainFormTests
 		MainForm form = Program.Start(folder);
 		CEGrid grid = TestData.Find<CEGrid>(TestData.Find<TabPage>(form, "Skifter"));
 
-		TestData.Tap(grid, 30, 16 + 16 + 8);
-		TestData.Tap(grid, 30, 16 + 3 * 16 + 8);
+		TestData.Tap(grid, 1, 0);
+		TestData.Tap(grid, 3, 0);
 		Assert.Equal(new[] { 2, 4 }, Ids(form.SelectedSkifter));
 		Assert.True(grid.IsRowSelected(1));
 
-		TestData.Tap(grid, 30, 16 + 16 + 8);
+		TestData.Tap(grid, 1, 0);
 		Assert.Equal(new[] { 4 }, Ids(form.SelectedSkifter));
 	}
 
@@ -50,7 +50,7 @@ public class MainFormTests
 		string file = Path.Combine(folder, "skifteplan.xml");
 		MainForm form = Program.Start(folder);
 		CEGrid grid = TestData.Find<CEGrid>(TestData.Find<TabPage>(form, "Skifter"));
-		TestData.Tap(grid, 30, 16 + 8);
+		TestData.Tap(grid, 0, 0);
 		form.SelectedSkifter[0]["Navn"] = "Lagret";
 		form.Menu.MenuItems[0].PerformClick();
 		Assert.Contains("Lagret", File.ReadAllText(file));
@@ -60,7 +60,7 @@ public class MainFormTests
 		File.WriteAllText(file, File.ReadAllText(file).Replace("Lagret", "Ny plan"));
 		File.SetLastWriteTime(file, DateTime.Now.AddMinutes(1));
 		Pump(() => form.SelectedSkifter[0]["Navn"].ToString() == "Ny plan", 10);
-		form.Close();
+		form.Hide();
 
 		Assert.Equal("Ny plan", form.SelectedSkifter[0]["Navn"]);
 	}

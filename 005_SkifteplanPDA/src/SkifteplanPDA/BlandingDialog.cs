@@ -282,6 +282,8 @@ namespace SkifteplanPDA
 
 		private void listBox1_SelectedIndexChanged(object sender, EventArgs e)
 		{
+			if (listBox1.SelectedItem == null)
+				return;
 			Navn.Enabled = true;
 			Enhet.Enabled = true;
 			Dose.Enabled = true;
@@ -419,6 +421,7 @@ namespace SkifteplanPDA
 			newRow["Middel"] = "Blanding " + maxIndex.ToString();
 			app.Plvern.Rows.Add (newRow);
 			parentRow = newRow;
+			listBox1.SelectedIndex = -1;
 			listBox1.Items.Insert (0, new StringInt ((int)(newRow["ID"]), newRow["Middel"].ToString()));
 			listBox1.SelectedIndex = 0;
 		}

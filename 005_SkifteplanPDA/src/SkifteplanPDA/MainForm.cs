@@ -19,6 +19,8 @@ namespace SkifteplanPDA
 		private TabControl tabControl1;
 		private Timer timer1;
 		private SkifteGridHandler skifteHandler;
+		private SkifteplanDetailGridHandler[] detailHandlers;
+		private CalendarForm calendarForm;
 		private DataRow[] selectedSkifter = new DataRow[0];
 
 		public MainForm(ApplicationLogic app, string folder)
@@ -29,6 +31,15 @@ namespace SkifteplanPDA
 
 			skifteHandler = new SkifteGridHandler(app, AddGrid("Skifter"));
 			skifteHandler.OnSelectionChanged += new EventHandler(skifteHandler_OnSelectionChanged);
+
+			detailHandlers = new SkifteplanDetailGridHandler[] {
+				new SproytGridHandler(app, AddGrid("Sprøyting"))
+			};
+			foreach (SkifteplanDetailGridHandler handler in detailHandlers)
+			{
+				handler.SelectedParentRows = selectedSkifter;
+				handler.OnRequestCalendarDialog += new EventHandler(handler_OnRequestCalendarDialog);
+			}
 
 			app.OnDatasetIsDirty += new EventHandler(app_OnDatasetIsDirty);
 			app.OnFileUpdated += new EventHandler(app_OnFileUpdated);
@@ -129,11 +140,25 @@ namespace SkifteplanPDA
 			skifteHandler.Resize();
 			skifteHandler.Refresh();
 			skifteHandler_OnSelectionChanged(this, EventArgs.Empty);
+			foreach (SkifteplanDetailGridHandler handler in detailHandlers)
+				handler.Refresh();
 		}
 
 		private void skifteHandler_OnSelectionChanged(object sender, EventArgs e)
 		{
 			selectedSkifter = skifteHandler.SelectedRows;
+			foreach (SkifteplanDetailGridHandler handler in detailHandlers)
+				handler.SelectedParentRows = selectedSkifter;
+		}
+
+		/// <summary>
+		/// Alle fanene deler én kalender
+		/// </summary>
+		private void handler_OnRequestCalendarDialog(object sender, EventArgs e)
+		{
+			if (calendarForm == null)
+				calendarForm = new CalendarForm();
+			((GridHandler)sender).Calendar = calendarForm;
 		}
 
 		private void app_OnDatasetIsDirty(object sender, EventArgs e)
