@@ -33,7 +33,11 @@ namespace SkifteplanPDA
 			skifteHandler.OnSelectionChanged += new EventHandler(skifteHandler_OnSelectionChanged);
 
 			detailHandlers = new SkifteplanDetailGridHandler[] {
-				new SproytGridHandler(app, AddGrid("Sprøyting"))
+				new SproytGridHandler(app, AddGrid("Sprøyting")),
+				new LagerGridHandler(app, AddGrid("Gjødsling"), app.MineralGjødsel, "gjodsel", "GjodselID", new string[] { "Skifte", "Dato", "Gjødsel", "Mengde", "Notat" }),
+				new LagerGridHandler(app, AddGrid("Kalking"), app.Kalker, "kalk", "KalkID", new string[] { "Skifte", "Dato", "Kalk", "Mengde", "Notat" }),
+				new LagerGridHandler(app, AddGrid("Husdyrgjødsel"), app.HusdyrGjødsel, "hdlager", "HDLagerID", new string[] { "Skifte", "Dato", "Lager", "Mengde", "Spredemetode", "Notat" }),
+				new LagerGridHandler(app, AddGrid("Arbeid"), app.Arbeid, "jordarb", "ArbeidID", new string[] { "Skifte", "Dato", "Arbeid", "Notat" })
 			};
 			foreach (SkifteplanDetailGridHandler handler in detailHandlers)
 			{
