@@ -94,6 +94,11 @@ static class TestData
 		return Ask(grid, "OnGetRowCount", new GridRequest(1, 1));
 	}
 
+	public static int ColumnCount(CEGrid grid)
+	{
+		return Ask(grid, "OnGetColumnCount", new GridRequest(1, 1));
+	}
+
 	/// <summary>
 	/// The text that the handler gives a data cell
 	/// </summary>

@@ -22,6 +22,9 @@ namespace SkifteplanPDA
 		private SkifteplanDetailGridHandler[] detailHandlers;
 		private CalendarForm calendarForm;
 		private DataRow[] selectedSkifter = new DataRow[0];
+		private ListBox logListBox;
+		private ComboBox tableComboBox;
+		private DataGrid dataGrid1;
 
 		public MainForm(ApplicationLogic app, string folder)
 		{
@@ -45,6 +48,25 @@ namespace SkifteplanPDA
 				handler.OnRequestCalendarDialog += new EventHandler(handler_OnRequestCalendarDialog);
 			}
 
+			if (app.ShowLogAndDatabaseTabs)
+			{
+				logListBox = new ListBox();
+				logListBox.Dock = DockStyle.Fill;
+				AddTab("Logg").Controls.Add(logListBox);
+				Garnovia.Components.Component._log.OnLog += new Garnovia.Components.LogEventHandler(log_OnLog);
+
+				dataGrid1 = new DataGrid();
+				dataGrid1.Dock = DockStyle.Fill;
+				tableComboBox = new ComboBox();
+				tableComboBox.Dock = DockStyle.Top;
+				tableComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
+				tableComboBox.Items.AddRange(app.TableNames);
+				tableComboBox.SelectedIndexChanged += new EventHandler(tableComboBox_SelectedIndexChanged);
+				TabPage page = AddTab("Database");
+				page.Controls.Add(dataGrid1);
+				page.Controls.Add(tableComboBox);
+			}
+
 			app.OnDatasetIsDirty += new EventHandler(app_OnDatasetIsDirty);
 			app.OnFileUpdated += new EventHandler(app_OnFileUpdated);
 			timer1.Enabled = true;
@@ -63,14 +85,20 @@ namespace SkifteplanPDA
 		/// </summary>
 		private CEGrid AddGrid(string title)
 		{
-			TabPage page = new TabPage(title);
-			tabControl1.TabPages.Add(page);
+			TabPage page = AddTab(title);
 			CEGrid grid = new CEGrid(title);
 			grid.Size = tabControl1.DisplayRectangle.Size;
 			grid.Dock = DockStyle.Fill;
 			grid.Resize += new EventHandler(grid_Resize);
 			page.Controls.Add(grid);
 			return grid;
+		}
+
+		private TabPage AddTab(string title)
+		{
+			TabPage page = new TabPage(title);
+			tabControl1.TabPages.Add(page);
+			return page;
 		}
 
 		#region Windows Form Designer
@@ -163,6 +191,17 @@ namespace SkifteplanPDA
 			if (calendarForm == null)
 				calendarForm = new CalendarForm();
 			((GridHandler)sender).Calendar = calendarForm;
+		}
+
+		private void log_OnLog(DateTime time, int level, string componentname, string message)
+		{
+			logListBox.Items.Add(string.Format("{0:HH:mm:ss} {1} {2} {3}", time, level, componentname, message));
+			logListBox.TopIndex = logListBox.Items.Count - 1;
+		}
+
+		private void tableComboBox_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			dataGrid1.DataSource = app.InternalDataSet.Tables[(string)tableComboBox.SelectedItem];
 		}
 
 		private void app_OnDatasetIsDirty(object sender, EventArgs e)

@@ -38,7 +38,7 @@ namespace SkifteplanPDA
 			if (gridRequest.blockColumnIndex == 0)
 				return 1;
 			else if (gridRequest.blockColumnIndex == 1)
-				return 1;
+				return app.ShowSkifteOgVekstnavn ? 2 : 1;
 			return 0;
 		}
 
@@ -46,6 +46,8 @@ namespace SkifteplanPDA
 		{
 			if (gridRequest.blockColumnIndex == 0)
 				return (int)(16f * dpiFactorX + 0.5f);
+			if (gridRequest.columnIndex == 1)
+				return (int)(80f * dpiFactorX + 0.5f);
 			return (int)(120f * dpiFactorX + 0.5f);
 		}
 
@@ -72,12 +74,12 @@ namespace SkifteplanPDA
 			}
 			else if (gridRequest.blockRowIndex == 0 && gridRequest.blockColumnIndex == 1)
 			{
-				gridRequest.text = "Skifte";
+				gridRequest.text = gridRequest.columnIndex == 0 ? "Skifte" : "Vekst";
 			}
 			else if (gridRequest.blockRowIndex == 1 && gridRequest.blockColumnIndex == 1)
 			{
 				DataRow row = app.Skiftetabell.Rows[gridRequest.rowIndex];
-				gridRequest.text = row["Navn"].ToString();
+				gridRequest.text = row[gridRequest.columnIndex == 0 ? "Navn" : "Vekst"].ToString();
 			}
 			return 0;
 		}
