@@ -36,6 +36,16 @@ namespace BaseClassesExtensions.CE
 			okButton.Location = new System.Drawing.Point(textBox.Width, 0);
 		}
 
+		protected override void OnVisibleChanged(EventArgs e)
+		{
+			base.OnVisibleChanged(e);
+			if (Visible)
+			{
+				textBox.Focus();
+				textBox.SelectAll();
+			}
+		}
+
 		public void SaveContent()
 		{
 			savedContent = textBox.Text;
