@@ -153,9 +153,7 @@ namespace SkifteplanPDA
 
 		private void grid_Resize(object sender, EventArgs e)
 		{
-			CEGrid grid = (CEGrid)sender;
-			if (grid.Width > 0 && grid.Height > 0)
-				grid.ResizeGrid();
+			((CEGrid)sender).ResizeGrid();
 		}
 
 		private void SetDirty(bool value)
