@@ -45,7 +45,7 @@ public class MainFormTests
 	}
 
 	[Fact]
-	public void LagreWritesThePlanAndANewPlanIsLoadedWhileRunning()
+	public void LagreAndClosingWriteThePlanAndANewPlanIsLoadedWhileRunning()
 	{
 		string file = Path.Combine(folder, "skifteplan.xml");
 		MainForm form = Program.Start(folder);
@@ -60,8 +60,11 @@ public class MainFormTests
 		File.WriteAllText(file, File.ReadAllText(file).Replace("Lagret", "Ny plan"));
 		File.SetLastWriteTime(file, DateTime.Now.AddMinutes(1));
 		Pump(() => form.SelectedSkifter[0]["Navn"].ToString() == "Ny plan", 10);
-		form.Hide();
-
 		Assert.Equal("Ny plan", form.SelectedSkifter[0]["Navn"]);
+
+		form.SelectedSkifter[0]["Navn"] = "Lagret ved lukking";
+		Pump(() => false, 1);
+		form.Close();
+		Assert.Contains("Lagret ved lukking", File.ReadAllText(file));
 	}
 }
