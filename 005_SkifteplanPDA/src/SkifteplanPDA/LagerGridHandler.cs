@@ -81,20 +81,6 @@ namespace SkifteplanPDA
 			return (int)(ret * dpiFactorX + 0.5f);
 		}
 
-		protected override int OnGetRowCount(object sender, GridRequest gridRequest)
-		{
-			if (gridRequest.blockRowIndex == 0)
-				return 1;
-			else if (gridRequest.blockRowIndex == 1 && placeHolders != null)
-				return placeHolders.Length;
-			return 0;
-		}
-
-		protected override int OnGetRowHeight(object sender, GridRequest gridRequest)
-		{
-			return (int)(16f * dpiFactorY + 0.5f);
-		}
-
 		protected override int OnRequestCell(object sender, GridRequest gridRequest)
 		{
 			gridRequest.text = "";
@@ -179,17 +165,6 @@ namespace SkifteplanPDA
 				ParseFloat(placeHolders[gridRequest.rowIndex], "Mengde", gridRequest.text);
 			}
 			return 0;
-		}
-
-		protected override int OnContextMenuPopUp(object sender, GridRequest gridRequest)
-		{
-			BuildDetailGridMenu(gridRequest);
-			return 0;
-		}
-
-		protected override void MenuItem_Click(object sender, EventArgs e)
-		{
-			DetailGridMenuItem_Click(sender, Table);
 		}
 	}
 }

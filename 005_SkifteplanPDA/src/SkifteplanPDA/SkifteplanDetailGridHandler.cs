@@ -141,6 +141,27 @@ namespace SkifteplanPDA
 			}
 			return 0;
 		}
+		override protected int OnGetRowCount(object sender, Garnovia.Components.Controls.GridRequest gridRequest)
+		{
+			if(gridRequest.blockRowIndex == 0)
+				return 1;
+			else if(gridRequest.blockRowIndex == 1 && placeHolders != null)
+				return placeHolders.Length;
+			return 0;
+		}
+		override protected int OnGetRowHeight(object sender, Garnovia.Components.Controls.GridRequest gridRequest)
+		{
+			return (int)(16f * dpiFactorY + 0.5f);
+		}
+		override protected int OnContextMenuPopUp(object sender, Garnovia.Components.Controls.GridRequest gridRequest)
+		{
+			BuildDetailGridMenu(gridRequest);
+			return 0;
+		}
+		override protected void MenuItem_Click(object sender, EventArgs e)
+		{
+			DetailGridMenuItem_Click(sender, Table);
+		}
 		virtual protected string ParentRelationName
 		{
 			get
