@@ -111,6 +111,7 @@ public class SproytTests : IDisposable
 			dialog.Menu.MenuItems[0].PerformClick();
 		});
 		grid.EditButtonClick();
+		TestData.Tap(grid, 0, 0);
 		Assert.Equal(4, Row(2)["MiddelID"]);
 		Assert.Equal(1.0f, Row(2)["Mengde"]);
 		Assert.Equal("Blanding 1", TestData.Text(grid, 1, 4));

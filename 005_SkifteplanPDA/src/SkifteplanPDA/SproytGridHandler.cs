@@ -109,7 +109,7 @@ namespace SkifteplanPDA
 				{
 					case 1: QueryDate(row, "Dato", "Dato", gridRequest); break;
 					case 2: QueryTime(row, "Dato", "Klokkeslett", gridRequest); break;
-					case 4: QueryPlantevernmiddel(row, "Middel", gridRequest); break;
+					case 4: grid.comboBox.Visible = false; QueryPlantevernmiddel(row, "Middel", gridRequest); break;
 					case 7: QuerySkadegjører(row, "Skadegjører", gridRequest); break;
 					case 8: QueryNotat(row, "Notat", gridRequest); break;
 				}

@@ -224,6 +224,7 @@ namespace Garnovia.Components.Controls
 			
 			comboBox = new ComboBox();
 			comboBox.Visible = false;
+			comboBox.DropDownStyle = ComboBoxStyle.DropDownList;
 			comboBox.Location = new Point(0,0);
 			comboBox.Size = new Size(20,16);
 			comboBox.SelectedIndexChanged += new EventHandler(comboBox_SelectedIndexChanged);
