@@ -34,6 +34,8 @@ public class ApplicationLogicTests
 		Assert.Equal(2, note["ID"]);
 		Assert.Same(note, app.Notater.Select("ID=2")[0]);
 		Assert.Equal(4, app.NextID(app.Sproyt.NewRow()));
+		app.Saamengde.Clear();
+		Assert.Equal(1, app.NextID(app.Saamengde.NewRow()));
 	}
 
 	[Fact]
@@ -56,7 +58,7 @@ public class ApplicationLogicTests
 	}
 
 	[Fact]
-	public void ChildRecordsAreCopiedAndTheirDeletionIsSavedBack()
+	public void ChildRecordsAreCopiedAndTheirChangesAreSavedBack()
 	{
 		DataTable copy = app.GetChildRecords(new[] { 1, 2 }, "Sproyt");
 		Assert.Equal(new[] { 1, 2, 3 }, copy.Rows.Cast<DataRow>().Select(r => (int)r["ID"]).OrderBy(i => i));
@@ -64,10 +66,14 @@ public class ApplicationLogicTests
 
 		copy.AcceptChanges();
 		copy.Select("ID=3")[0].Delete();
+		copy.Select("ID=2")[0]["Mengde"] = 0.5f;
+		copy.Rows.Add(4, 2);
 		app.SaveChildRecords(new[] { 1, 2 }, copy);
 
 		Assert.Empty(app.Sproyt.Select("ID=3"));
-		Assert.Equal(2, app.Sproyt.Select().Length);
+		Assert.Equal(0.5f, app.Sproyt.Select("ID=2")[0]["Mengde"]);
+		Assert.Equal(2, app.Sproyt.Select("ID=4")[0]["SkifteID"]);
+		Assert.Equal(3, app.Sproyt.Select().Length);
 	}
 
 	[Fact]

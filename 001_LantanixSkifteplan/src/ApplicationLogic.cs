@@ -118,7 +118,7 @@ namespace Lantanix.Skifteplan
                 str += i.ToString() + " ";
             }
 
-            // delete marked rows
+            // delete marked rows, add new rows and update changed rows
             DataRow[] rowsToDelete;
             {
                 DataTable tbl = dataset.Tables[tableName];
@@ -128,6 +128,14 @@ namespace Lantanix.Skifteplan
                     {
                         rowsToDelete = tbl.Select("ID=" + row["ID", DataRowVersion.Original].ToString());
                         rowsToDelete[0].Delete();
+                    }
+                    else if (row.RowState == DataRowState.Added || row.RowState == DataRowState.Modified)
+                    {
+                        DataRow[] rowsToUpdate = tbl.Select("ID=" + row["ID"].ToString());
+                        if (rowsToUpdate.Length == 0)
+                            tbl.Rows.Add(row.ItemArray);
+                        else
+                            rowsToUpdate[0].ItemArray = row.ItemArray;
                     }
                 }
             }
@@ -337,7 +345,7 @@ namespace Lantanix.Skifteplan
 
         public int NextID(DataRow row)
         {
-            int id = int.MinValue;
+            int id = 0;
             foreach (DataRow r in row.Table.Rows)
             {
                 id = Math.Max(id, (int)r["id"]);
