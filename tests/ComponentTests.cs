@@ -130,5 +130,10 @@ public class ComponentTests
 		trigger.UpdateFileInfo(file);
 		trigger.Execute();
 		Assert.Equal(1, updated);
+
+		trigger.UpdateFileInfo(file);
+		File.SetLastWriteTime(file, DateTime.Now.AddMinutes(3));
+		trigger.Execute();
+		Assert.Equal(2, updated);
 	}
 }

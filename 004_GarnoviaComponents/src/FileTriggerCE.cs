@@ -26,7 +26,10 @@ namespace Garnovia.Components
 
         public void UpdateFileInfo(String path)
         {
-            this.fileInfoHashTable[path.ToLower()] = new FileInfo(path);
+            // Les filens tidsstempel nå, ikke ved neste skanning
+            FileInfo fileInfo = new FileInfo(path);
+            fileInfo.Refresh();
+            this.fileInfoHashTable[path.ToLower()] = fileInfo;
         }
 
         public override void Execute()
