@@ -100,5 +100,8 @@ public class BlandingDialogTests : IDisposable
 		Assert.Equal(3, list.Items.Count);
 		list.SelectedIndex = 0;
 		Assert.False(Named("DeleteButton").Enabled);
+
+		BlandingDialog forNewRow = new BlandingDialog(app, DBNull.Value, app.Sproyt.NewRow());
+		Assert.False(TestData.Find<Button>(forNewRow, "Slett").Enabled);
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -42,6 +43,13 @@ public class MainFormTests
 
 		TestData.Tap(grid, 1, 0);
 		Assert.Equal(new[] { 4 }, Ids(form.SelectedSkifter));
+
+		List<int> drawnRows = new List<int>();
+		grid.OnRequestCell += (sender, request) => { if (request.blockRowIndex == 1 && request.blockColumnIndex == 1) drawnRows.Add(request.rowIndex); return 0; };
+		grid.vScrollBar.Value = 2;
+		drawnRows.Clear();
+		grid.vScrollBar.Value = 1;
+		Assert.Contains(1, drawnRows);
 	}
 
 	[Fact]
@@ -63,6 +71,10 @@ public class MainFormTests
 		Assert.Equal("Ny plan", form.SelectedSkifter[0]["Navn"]);
 
 		form.SelectedSkifter[0]["Navn"] = "Lagret ved lukking";
+		bool asked = false;
+		TestData.Answer<Form>(box => { asked = true; box.DialogResult = DialogResult.No; });
+		File.SetLastWriteTime(file, DateTime.Now.AddMinutes(2));
+		Pump(() => asked, 10);
 		Pump(() => false, 1);
 		form.Close();
 		Assert.Contains("Lagret ved lukking", File.ReadAllText(file));

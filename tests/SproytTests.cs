@@ -115,6 +115,12 @@ public class SproytTests : IDisposable
 		Assert.Equal(4, Row(2)["MiddelID"]);
 		Assert.Equal(1.0f, Row(2)["Mengde"]);
 		Assert.Equal("Blanding 1", TestData.Text(grid, 1, 4));
+
+		Row(3)["MiddelID"] = DBNull.Value;
+		TestData.Tap(grid, 2, 4);
+		TestData.Answer<BlandingDialog>(dialog => dialog.Menu.MenuItems[0].PerformClick());
+		grid.EditButtonClick();
+		Assert.Equal(DBNull.Value, Row(3)["MiddelID"]);
 	}
 
 	[Fact]

@@ -206,6 +206,7 @@ namespace SkifteplanPDA
 			this.NewButton.TabIndex = 2;
 			this.NewButton.Text = "Ny";
 			this.NewButton.Click +=new EventHandler(this.NewButton_Click);
+			this.DeleteButton.Enabled = false;
 			this.DeleteButton.Location = new Point(0x37, 0x3f);
 			this.DeleteButton.Name = "DeleteButton";
 			this.DeleteButton.Size = new Size(0x2f, 0x1c);
@@ -320,7 +321,7 @@ namespace SkifteplanPDA
 			Dose.Enabled = !(isUsedByOtherThanThis);
 			Enhet.Enabled = !(isUsedByOtherThanThis);
 			panel1.Enabled = !isUsedByOtherThanThis;
-			DeleteButton.Enabled = !(isUsedByOtherThanThis || mixture);
+			DeleteButton.Enabled = parentRow != null && !(isUsedByOtherThanThis || mixture);
 		}
 
 		private void AddComponent_Click(object sender, EventArgs e)
@@ -348,6 +349,8 @@ namespace SkifteplanPDA
 
 		private void Navn_LostFocus(object sender, EventArgs e)
 		{
+			if (parentRow == null)
+				return;
 			StringInt si = (StringInt)listBox1.SelectedItem;
 			DataRow dr = app.FinnBlanding (Navn.Text);
 			if (dr != null && dr != parentRow) {
@@ -365,6 +368,8 @@ namespace SkifteplanPDA
 
 		private void Dose_LostFocus(object sender, EventArgs e)
 		{
+			if (parentRow == null)
+				return;
 			StringInt si = (StringInt)listBox1.SelectedItem;
 			object oldValue = parentRow["Mengde"];
 			try {
@@ -377,6 +382,8 @@ namespace SkifteplanPDA
 
 		private void Enhet_LostFocus(object sender, EventArgs e)
 		{
+			if (parentRow == null)
+				return;
 			StringInt si = (StringInt)listBox1.SelectedItem;
 			parentRow["Enhet"] = Enhet.Text;
 			inputPanel1.Enabled = false;
@@ -384,6 +391,8 @@ namespace SkifteplanPDA
 
 		private void Blanding_CheckStateChanged(object sender, EventArgs e)
 		{
+			if (parentRow == null)
+				return;
 			if (app.IsMixture (parentRow)) {
 				if (!Blanding.Checked) {
 					Blanding.Checked = true;

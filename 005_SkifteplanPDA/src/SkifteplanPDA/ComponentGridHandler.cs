@@ -277,7 +277,7 @@ namespace SkifteplanPDA
             {
                 int col = gridRequest.columnIndex;
                 if (col == 0 && grid.IsRowSelected(gridRequest.rowIndex))
-                    g.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.Black), gridRequest.cellBounds);
+                    g.FillRectangle(System.Drawing.Brushes.Black, gridRequest.cellBounds);
             }
             return 0;
         }

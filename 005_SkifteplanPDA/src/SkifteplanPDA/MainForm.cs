@@ -209,6 +209,12 @@ namespace SkifteplanPDA
 
 		private void app_OnFileUpdated(object sender, EventArgs e)
 		{
+			// Ulagrede endringer forkastes bare når brukeren sier ja
+			timer1.Enabled = false;
+			bool load = !dirty || MessageBox.Show("Skifteplanen er endret utenfra. Vil du lese den inn? Endringer som ikke er lagret, går tapt.", "Ny skifteplan", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes;
+			timer1.Enabled = true;
+			if (!load)
+				return;
 			app.Load(folder);
 			SetDirty(false);
 			RefreshGrids();

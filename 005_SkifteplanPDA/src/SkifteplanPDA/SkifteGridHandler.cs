@@ -99,7 +99,7 @@ namespace SkifteplanPDA
 		protected override int OnDrawCell(object sender, GridRequest gridRequest, Graphics g)
 		{
 			if (gridRequest.blockRowIndex == 1 && gridRequest.blockColumnIndex == 0 && grid.IsRowSelected(gridRequest.rowIndex))
-				g.FillRectangle(new SolidBrush(Color.Black), gridRequest.cellBounds);
+				g.FillRectangle(Brushes.Black, gridRequest.cellBounds);
 			return 0;
 		}
 	}

@@ -136,7 +136,7 @@ namespace SkifteplanPDA
 			{
 				if(grid.IsRowSelected(gridRequest.rowIndex))
 				{
-					g.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.Black), gridRequest.cellBounds);
+					g.FillRectangle(System.Drawing.Brushes.Black, gridRequest.cellBounds);
 				}
 			}
 			return 0;
@@ -281,9 +281,9 @@ namespace SkifteplanPDA
 			object obj = dr[dateFieldName];
 			if(hasFlags)
 			{
-				DateTime dt = (obj == System.DBNull.Value) ? DateTime.Now : (DateTime)row[dateFieldName];
+				DateTime dt = (obj == System.DBNull.Value) ? DateTime.Now : (DateTime)obj;
 				row[dateFieldName] = new DateTime(date.Year, date.Month, date.Day, dt.Hour, dt.Minute, dt.Second);
-				obj = row["DatoType"];
+				obj = dr["DatoType"];
 				if(obj == System.DBNull.Value)
 				{
 					row["DatoType"] = 1;
@@ -357,7 +357,7 @@ namespace SkifteplanPDA
 			else
 			{
 				DateTime now = DateTime.Now;
-				calendarForm.SelectedDate = new DateTime(app.CurrentYear, now.Month, now.Day);
+				calendarForm.SelectedDate = new DateTime(app.CurrentYear, now.Month, Math.Min(now.Day, DateTime.DaysInMonth(app.CurrentYear, now.Month)));
 			}
 			
 			int year = app.CurrentYear;
@@ -394,6 +394,7 @@ namespace SkifteplanPDA
 				grid.Repaint();
 				result = true;
 			}
+			timeForm.Dispose();
 			return result;
 		}
 		protected void GetNotat(DataRowPlaceHolder row, string relation, Garnovia.Components.Controls.GridRequest gridRequest)
@@ -438,12 +439,13 @@ namespace SkifteplanPDA
 				grid.ScheduleRepaint(1, 1, gridRequest.rowIndex, gridRequest.columnIndex);
 				grid.Repaint();
 			}
+			notatblokk.Dispose();
 		}
 
 		protected void QueryPlantevernmiddel(DataRowPlaceHolder row, string caption, Garnovia.Components.Controls.GridRequest gridRequest)
 		{
 			BlandingDialog blandingForm = new BlandingDialog(app, row["MiddelID"], row.dataRows[0]);
-			if(blandingForm.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+			if(blandingForm.ShowDialog() == System.Windows.Forms.DialogResult.OK && blandingForm.selectedID != -1)
 			{
 				int val = blandingForm.selectedID;
 				row["MiddelID"] = val;
@@ -461,6 +463,7 @@ namespace SkifteplanPDA
 				grid.ScheduleRepaint(1, 1, gridRequest.rowIndex, 6);
 				grid.Repaint();
 			}
+			blandingForm.Dispose();
 		}
 		protected void GetMiddel(DataRowPlaceHolder row, string relation, string foreignKey, string parentNameField, Garnovia.Components.Controls.GridRequest gridRequest)
 		{
@@ -603,6 +606,7 @@ namespace SkifteplanPDA
 				grid.Repaint();
 				result = true;
 			}
+			notatblokk.Dispose();
 			return result;
 		}
 

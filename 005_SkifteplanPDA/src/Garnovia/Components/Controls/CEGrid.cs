@@ -239,6 +239,18 @@ namespace Garnovia.Components.Controls
 
 		protected override void Dispose( bool disposing )
 		{
+			if (disposing)
+			{
+				invalidateTimer.Dispose();
+				contextMenuTimer.Dispose();
+				if (memoryGraphics != null)
+				{
+					memoryGraphics.Dispose();
+					memoryGraphics = null;
+					memoryBitmap.Dispose();
+					memoryBitmap2.Dispose();
+				}
+			}
 			base.Dispose(disposing);
 		}
 
@@ -257,15 +269,19 @@ namespace Garnovia.Components.Controls
 
 			if (memoryBitmap.Width != Width || memoryBitmap.Height != Height)
 			{
+				memoryBitmap.Dispose();
+				memoryBitmap2.Dispose();
 				memoryBitmap = new Bitmap(Width, Height);
 				memoryBitmap2 = new Bitmap(Width, Height);
 			}
+			if (memoryGraphics != null)
+				memoryGraphics.Dispose();
 			memoryGraphics = Graphics.FromImage(memoryBitmap);
 
 			// Get the size of the control.
-			hScrollBar.Location = new Point(Left, Bottom - hScrollBar.Height);
+			hScrollBar.Location = new Point(0, Height - hScrollBar.Height);
 			hScrollBar.Size = new Size(Width-vScrollBar.Width, hScrollBar.Height);
-			vScrollBar.Location = new Point(Right - vScrollBar.Width, this.Top);
+			vScrollBar.Location = new Point(Width - vScrollBar.Width, 0);
 			vScrollBar.Size = new Size(vScrollBar.Width, Height - hScrollBar.Height);
 
 			// calculate the grid geometry 
@@ -301,10 +317,10 @@ namespace Garnovia.Components.Controls
 
 			// Bestem grid seksjonene
 			gridSection[0,0] = new Rectangle(0, 0, blockColumnDimesions[0,1], blockRowDimesions[0,1]); 
-			gridSection[0,2] = new Rectangle(Right-blockColumnDimesions[2,1]-vScrollBar.Width, 0, blockColumnDimesions[2,1], blockRowDimesions[0,1]); 
+			gridSection[0,2] = new Rectangle(Width-blockColumnDimesions[2,1]-vScrollBar.Width, 0, blockColumnDimesions[2,1], blockRowDimesions[0,1]); 
 			gridSection[0,1] = new Rectangle(gridSection[0,0].Right, 0, gridSection[0,2].Left-gridSection[0,0].Width, blockRowDimesions[0,1]);
 
-			gridSection[2,0] = new Rectangle(0, Bottom-hScrollBar.Height-blockRowDimesions[2,1], gridSection[0,0].Width, blockRowDimesions[2,1]); 
+			gridSection[2,0] = new Rectangle(0, Height-hScrollBar.Height-blockRowDimesions[2,1], gridSection[0,0].Width, blockRowDimesions[2,1]); 
 			gridSection[1,0] = new Rectangle(0, gridSection[0,0].Bottom, gridSection[0,0].Width, gridSection[2,0].Top-gridSection[0,0].Height);
 			
 			gridSection[1,1] = new Rectangle(gridSection[0,1].Left, gridSection[1,0].Top, gridSection[0,1].Width, gridSection[1,0].Height); 
@@ -403,12 +419,14 @@ namespace Garnovia.Components.Controls
 
 					Region gridCellRegion = new System.Drawing.Region(new Rectangle(currentX,currentY,columnWidth+1, rowHeight+1));
 					g.Clip = gridCellRegion;
+					gridCellRegion.Dispose();
 
 					currentRequest.gridFormat.CopyFrom(saveFormat);
 					RequestCell();
 
 					Pen penBorder = new Pen(currentRequest.gridFormat.borderColor);
-				    g.FillRectangle(new SolidBrush(this.currentRequest.gridFormat.backColor), currentX, currentY, columnWidth, rowHeight);
+					using (SolidBrush backBrush = new SolidBrush(this.currentRequest.gridFormat.backColor))
+						g.FillRectangle(backBrush, currentX, currentY, columnWidth, rowHeight);
 					g.DrawRectangle(penBorder, currentX, currentY, columnWidth, rowHeight);
 
 					if (currentRequest.gridFormat.isOwnerDrawn) 
@@ -431,9 +449,11 @@ namespace Garnovia.Components.Controls
 					else    // text cell
 					{
 						RectangleF textRect = this.CalculateTextRect(g, currentX, columnWidth, currentY, rowHeight, this.Font, currentRequest.text, currentRequest.gridFormat.horizontalAlignment, currentRequest.gridFormat.verticalAlignment);
-						g.DrawString(currentRequest.text, this.Font, new SolidBrush(this.currentRequest.gridFormat.textColor), textRect);
+						using (SolidBrush textBrush = new SolidBrush(this.currentRequest.gridFormat.textColor))
+							g.DrawString(currentRequest.text, this.Font, textBrush, textRect);
 					}
 
+					penBorder.Dispose();
 					currentX+= GetColumnWidth();
 				}
 
@@ -558,8 +578,8 @@ namespace Garnovia.Components.Controls
 				Graphics g = Graphics.FromImage(memoryBitmap);
 				Graphics g2 = Graphics.FromImage(this.memoryBitmap2);
 
-				g2.Clip = new Region(new Rectangle(0,0, memoryBitmap.Width, memoryBitmap.Height));
-				g.Clip = new Region(new Rectangle(0,0, memoryBitmap.Width, memoryBitmap.Height));
+				g2.SetClip(new Rectangle(0,0, memoryBitmap.Width, memoryBitmap.Height));
+				g.SetClip(new Rectangle(0,0, memoryBitmap.Width, memoryBitmap.Height));
 
 				g2.DrawImage(memoryBitmap, 0, 0);
 
@@ -567,6 +587,8 @@ namespace Garnovia.Components.Controls
 				{
 					ScheduleRepaint(-1, -1, -1, -1);
 					Repaint();
+					g.Dispose();
+					g2.Dispose();
 					return;
 				}
 
@@ -609,6 +631,8 @@ namespace Garnovia.Components.Controls
 				}
 
 				g.DrawImage(memoryBitmap2, 0,0);
+				g.Dispose();
+				g2.Dispose();
 
 				Repaint();
 				StartInvalidate();
@@ -623,7 +647,7 @@ namespace Garnovia.Components.Controls
 		{
 			if (this.SlowCPU)
 			{
-				int[] oldColumns = OnGetVerticalScrollColumn();
+				int[] oldColumns = GetVerticalScrollColumn();
 				for (int i=0; i<3; i++)
 				{
 					if (oldColumns[i] > -1)
@@ -639,8 +663,8 @@ namespace Garnovia.Components.Controls
 				Graphics g = Graphics.FromImage(memoryBitmap);
 				Graphics g2 = Graphics.FromImage(this.memoryBitmap2);
 
-				g2.Clip = new Region(new Rectangle(0,0, memoryBitmap.Width, memoryBitmap.Height));
-				g.Clip = new Region(new Rectangle(0,0, memoryBitmap.Width, memoryBitmap.Height));
+				g2.SetClip(new Rectangle(0,0, memoryBitmap.Width, memoryBitmap.Height));
+				g.SetClip(new Rectangle(0,0, memoryBitmap.Width, memoryBitmap.Height));
 
 				g2.DrawImage(memoryBitmap, 0, 0);
 
@@ -648,6 +672,8 @@ namespace Garnovia.Components.Controls
 				{
 					ScheduleRepaint(-1, -1, -1, -1);
 					Repaint();
+					g.Dispose();
+					g2.Dispose();
 					return;
 				}
 
@@ -681,15 +707,17 @@ namespace Garnovia.Components.Controls
 
 					//1. Finn de gridCells som skal repaintes.
 					GridCellFromPoint(1,0, 0, gridSection[1,0].Top);
-					int left = currentRequest.columnIndex;
+					int top = currentRequest.rowIndex;
 					GridCellFromPoint(1,0, 0, gridSection[1,0].Top+offset);
-					for (int i=left; i<=currentRequest.columnIndex;i++)
+					for (int i=top; i<=currentRequest.rowIndex;i++)
 					{
-						ScheduleRepaint(-1,1,i,-1);
+						ScheduleRepaint(1,-1,i,-1);
 					}
 				}
 
 				g.DrawImage(memoryBitmap2, 0,0);
+				g.Dispose();
+				g2.Dispose();
 
 				Repaint();
 				StartInvalidate();
@@ -708,7 +736,7 @@ namespace Garnovia.Components.Controls
 			
 			if (repaintScheduleSize == 0)  // Tegn alt
 			{
-				g.Clip = new Region(this.Bounds);
+				g.SetClip(this.ClientRectangle);
 				g.Clear(Color.White);
 			}
 
@@ -742,7 +770,8 @@ namespace Garnovia.Components.Controls
 			currentRequest.gridFormat.CopyFrom(headerFormat);
 			DrawGridSection(g, 2, 2, 0, 0);
 
-			this.CreateGraphics().DrawImage(memoryBitmap, 0, 0);
+			using (Graphics screen = this.CreateGraphics())
+				screen.DrawImage(memoryBitmap, 0, 0);
 
 			repaintScheduleSize = 0;
 
@@ -942,7 +971,7 @@ namespace Garnovia.Components.Controls
 				!GridCellFromPoint(1, 0, pointX, pointY) && 
 				!GridCellFromPoint(1, 1, pointX, pointY) &&
 				!GridCellFromPoint(2, 1, pointX, pointY) &&
-				!GridCellFromPoint(1, 1, pointX, pointY) )
+				!GridCellFromPoint(1, 2, pointX, pointY) )
 				return false;
 
 			return true;
