@@ -50,7 +50,7 @@ namespace Garnovia.Components
 				if (sPKs!="")
 					sPKs+="|";
 				if (pkDataColumn.DataType==typeof(string))
-					sPKs+=String.Format("{0}='{1}'",pkDataColumn.ColumnName,row[pkDataColumn.ColumnName]);
+					sPKs+=String.Format("{0}='{1}'",pkDataColumn.ColumnName,row[pkDataColumn.ColumnName].ToString().Replace("'","''"));
 				else
 					sPKs+=String.Format("{0}={1}",pkDataColumn.ColumnName,row[pkDataColumn.ColumnName]);
 

@@ -28,7 +28,7 @@ namespace Garnovia.Components
 			string path2=Path.GetDirectoryName(logFilePath);
 
 			// Make sure path exists
-			if (! Directory.Exists(path2))
+			if (path2!="" && ! Directory.Exists(path2))
 			{
 				Directory.CreateDirectory(path2);
 			}
@@ -46,21 +46,21 @@ namespace Garnovia.Components
 			{
 				try
 				{
-					string messageFileString=String.Format("{0} {2} {1,-30} {3}", DateTime.Now.ToString("yyyy/MM/dd hh:mm:ss"),moduleName, logLevel, message);
+					string messageFileString=String.Format("{0} {2} {1,-30} {3}", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"),moduleName, logLevel, message);
 
-					FileStream fileStream=new FileStream(logFilePath,FileMode.Append,FileAccess.Write);
-					StreamWriter fileWriter=new StreamWriter(fileStream,Encoding.Default);
-
-					fileWriter.WriteLine(messageFileString);
-					fileWriter.Close();
+					using (FileStream fileStream=new FileStream(logFilePath,FileMode.Append,FileAccess.Write))
+					using (StreamWriter fileWriter=new StreamWriter(fileStream,Encoding.Default))
+					{
+						fileWriter.WriteLine(messageFileString);
+					}
 				}
 				catch (Exception e)
 				{
 					if (OnCriticalError!=null)
 					{
 						show=OnCriticalError(moduleName,"Unable to write to log file:" + e.Message);
-						suspendWriteToLogFile=true;
 					}
+					suspendWriteToLogFile=true;
 					logFileMutex.ReleaseMutex();
 					return show;
 				}

@@ -198,7 +198,10 @@ namespace Garnovia.Components
 		{
 			UpdateDataSet(row,false);	// Clear dataset and load contents for this row. Always reload the dataset, the user may have made changes without updating the dataset
 
+			int links=ReferenceContextTable.Rows.Count;
 			DataRow referenceContext=GetReferenceContext(reference,context);
+			if (ReferenceContextTable.Rows.Count>links)
+				return;	// Koblingen fantes ikke, og det som ble laget nå lagres ikke
 
 			referenceContext.Delete();
 
