@@ -50,7 +50,7 @@ namespace Garnovia.Components
 				if (sPKs!="")
 					sPKs+="|";
 				if (pkDataColumn.DataType==typeof(string))
-					sPKs+=String.Format("{0}='{1}'",pkDataColumn.ColumnName,row[pkDataColumn.ColumnName].ToString().Replace("'","''"));
+					sPKs+=String.Format("{0}='{1}'",pkDataColumn.ColumnName,Reference.EscapeFilterValue(row[pkDataColumn.ColumnName].ToString()));
 				else
 					sPKs+=String.Format("{0}={1}",pkDataColumn.ColumnName,row[pkDataColumn.ColumnName]);
 

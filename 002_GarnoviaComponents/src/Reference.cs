@@ -114,7 +114,7 @@ namespace Garnovia.Components
 			return refconrow;
 		}
 
-		private static string EscapeFilterValue(string value)
+		internal static string EscapeFilterValue(string value)
 		{
 			return (value==null)?value:value.Replace("'","''");
 		}
