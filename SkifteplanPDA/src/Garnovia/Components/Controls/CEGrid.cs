@@ -156,13 +156,13 @@ namespace Garnovia.Components.Controls
 
 			hScrollBar = new HScrollBar();
             
-			hScrollBar.Height = (int)(hScrollBar.Height * SkifteplanPDA.GridHandler.dpiFactorY + 0.5f);
+			hScrollBar.Height = (int)(hScrollBar.Height * dpiFactorY + 0.5f);
 
 			Controls.Add(hScrollBar);
 			hScrollBar.ValueChanged += new System.EventHandler(this.hScrollBar_ValueChanged);
 
 			vScrollBar = new VScrollBar();
-			vScrollBar.Width = (int)(vScrollBar.Width * SkifteplanPDA.GridHandler.dpiFactorX + 0.5f);
+			vScrollBar.Width = (int)(vScrollBar.Width * dpiFactorX + 0.5f);
 
 			Controls.Add(vScrollBar);
 			vScrollBar.ValueChanged += new System.EventHandler(this.vScrollBar_ValueChanged);
@@ -485,19 +485,17 @@ namespace Garnovia.Components.Controls
 			{
 				int index = repaintScheduleSize++;
 
-				if (index == 7)      // Hvis for mange forespřrsler. Tegn disse lušst
+				if (index == 7)      // Hvis for mange forespørsler: tegn alt
 				{
 					index = 0;
 					repaintScheduleSize++;
 					blockRow = blockColumn = row = column = -1;
 				}
 
-				int[,] tempScheduler = this.repaintScheduler;
-				
-				tempScheduler[index,0] = blockRow;
-				tempScheduler[index,1] = blockColumn;
-				tempScheduler[index,2] = row;
-				tempScheduler[index,3] = column;
+				repaintScheduler[index,0] = blockRow;
+				repaintScheduler[index,1] = blockColumn;
+				repaintScheduler[index,2] = row;
+				repaintScheduler[index,3] = column;
 
 			} 
 			catch (Exception) 
@@ -525,28 +523,26 @@ namespace Garnovia.Components.Controls
 		#region IsGridCellDirty
 
 		/// <summary>
-		/// Sjekker om en gridcelle er pŚ repaint lista.
+		/// Sjekker om en gridcelle er på repaint lista.
 		/// </summary>
-		/// <returns>true ogs hvis det ingen entries er pŚ listen.</returns>
+		/// <returns>true også hvis det ingen entries er på listen.</returns>
 		private bool IsGridCellDirty()
 		{
 			if (repaintScheduleSize == 0)  // Tegn alt
 				return true;
 
-			int[,] tempScheduler = this.repaintScheduler;
-
 			for (int i=0; i<repaintScheduleSize; i++)
 			{
 				// Tegn hele blokken
-				if (tempScheduler[i,0] == -1 || tempScheduler[i,0] == currentRequest.blockRowIndex)
+				if (repaintScheduler[i,0] == -1 || repaintScheduler[i,0] == currentRequest.blockRowIndex)
 				{
-					if (tempScheduler[i,1] == -1 || tempScheduler[i,1] == currentRequest.blockColumnIndex)
+					if (repaintScheduler[i,1] == -1 || repaintScheduler[i,1] == currentRequest.blockColumnIndex)
 					{
 						// Tegn hele kolonnen
-						if (tempScheduler[i,2] == -1 || tempScheduler[i,2] == currentRequest.rowIndex)
+						if (repaintScheduler[i,2] == -1 || repaintScheduler[i,2] == currentRequest.rowIndex)
 						{	
 							// Tegn hele raden
-							if (tempScheduler[i,3] == -1 || tempScheduler[i,3] == currentRequest.columnIndex)
+							if (repaintScheduler[i,3] == -1 || repaintScheduler[i,3] == currentRequest.columnIndex)
 							{
 								// Tegn cellen
 								return true;
@@ -583,7 +579,7 @@ namespace Garnovia.Components.Controls
 
 				g2.DrawImage(memoryBitmap, 0, 0);
 
-				if (Math.Abs(offset)>gridSection[0,1].Width)  // alt blir uansett ungyldig. Bruk repaint
+				if (Math.Abs(offset)>gridSection[0,1].Width)  // alt blir uansett ugyldig. Bruk repaint
 				{
 					ScheduleRepaint(-1, -1, -1, -1);
 					Repaint();
@@ -592,7 +588,7 @@ namespace Garnovia.Components.Controls
 					return;
 				}
 
-				if (offset < 0)    // Scrolling left. I.E CX<0 bildet hopper til hžyre. Bildet skal ogs Žnderes..                                                      
+				if (offset < 0)    // Scrolling left. I.E CX<0 bildet hopper til høyre. Bildet skal også endres..                                                      
 				{
 					Rectangle rect = new Rectangle(gridSection[0,1].Left-offset, gridSection[0,1].Top, gridSection[0,1].Width+offset,
 						gridSection[0,1].Height+gridSection[1,1].Height+gridSection[2,1].Height);
@@ -668,7 +664,7 @@ namespace Garnovia.Components.Controls
 
 				g2.DrawImage(memoryBitmap, 0, 0);
 
-				if (Math.Abs(offset)>gridSection[1,0].Height)  // alt blir uansett ungyldig. Bruk repaint
+				if (Math.Abs(offset)>gridSection[1,0].Height)  // alt blir uansett ugyldig. Bruk repaint
 				{
 					ScheduleRepaint(-1, -1, -1, -1);
 					Repaint();
@@ -817,8 +813,7 @@ namespace Garnovia.Components.Controls
 				offsetY = CY-textSize.Height ;
 			}
 
-			RectangleF retVal = new RectangleF( X+offsetX, Y+offsetY, CX-offsetX, CY-offsetY);
-			return retVal;
+			return new RectangleF( X+offsetX, Y+offsetY, CX-offsetX, CY-offsetY);
 		}
 
 		#endregion
@@ -853,7 +848,7 @@ namespace Garnovia.Components.Controls
 				this.comboBox.Visible = false;
 		}
 
-		#region SlowRam
+		#region SlowCPU
 		
 		public bool SlowCPU
 		{
@@ -1387,7 +1382,7 @@ namespace Garnovia.Components.Controls
 		
 		public void EditButtonClick()
 		{
-			// Fake et punkt i knapp`n
+			// Fake et punkt i knappen
 			if (OnEditButtonClick != null) 
 			{
 				GridCellFromPoint(1,1,editButton.Location.X,editButton.Location.Y);
@@ -1487,7 +1482,7 @@ namespace Garnovia.Components.Controls
 		#region Convert decimal separator
 
 		/// <summary>ConvertDecimalSeparator
-		/// Det skal alltid regnes med '.', og det kan forekomme nŚr '#' skal brukes i skift tabellen.
+		/// Det skal alltid regnes med '.', og det kan forekomme når '#' skal brukes i skift tabellen.
 		/// </summary>
 		/// <param name="text">the string</param>
 		/// <returns>a modified string.</returns>
@@ -1520,8 +1515,7 @@ namespace Garnovia.Components.Controls
 				{
 					try 
 					{
-						string temp = ConvertDecimalSeparator((textBox.textBox.Text));
-						float t = float.Parse(temp);
+						float.Parse(ConvertDecimalSeparator(textBox.textBox.Text));
 					} 
 					catch (Exception) 
 					{
@@ -1532,7 +1526,7 @@ namespace Garnovia.Components.Controls
 				{
 					try 
 					{
-                        int t = int.Parse(textBox.textBox.Text);
+						int.Parse(textBox.textBox.Text);
 					} 
 					catch (Exception) 
 					{
@@ -1543,7 +1537,7 @@ namespace Garnovia.Components.Controls
 				{
 					try 
 					{
-						short t = short.Parse(textBox.textBox.Text);
+						short.Parse(textBox.textBox.Text);
 					} 
 					catch (Exception) 
 					{
