@@ -52,23 +52,23 @@ namespace SkifteplanPDA
 						if(!this.spesifiserteRader)
 						{
 							//Finn unike datarader
-							System.Collections.Hashtable kolonner = new System.Collections.Hashtable(10);
+							System.Collections.Hashtable rowsByKey = new System.Collections.Hashtable(10);
 							for(int i=0; i < dataRows.Length; i++)
 							{
 								string key = GetColapseKey(dataRows[i]);
-								DataRowPlaceHolder row = (DataRowPlaceHolder)kolonner[key];
+								DataRowPlaceHolder row = (DataRowPlaceHolder)rowsByKey[key];
 								if(row == null)
 								{
 									row = new DataRowPlaceHolder();
-									kolonner[key] = row;
+									rowsByKey[key] = row;
 								}
 								row.Add(dataRows[i]);
 							}
-							this.placeHolders = new DataRowPlaceHolder[kolonner.Count];
+							this.placeHolders = new DataRowPlaceHolder[rowsByKey.Count];
 							int index = 0;
-							foreach(string key in kolonner.Keys)
+							foreach(string key in rowsByKey.Keys)
 							{
-								this.placeHolders[index++] = (DataRowPlaceHolder)kolonner[key];
+								this.placeHolders[index++] = (DataRowPlaceHolder)rowsByKey[key];
 							}
 						}
 						else
@@ -174,11 +174,11 @@ namespace SkifteplanPDA
 		{
 			add
 			{
-				OnSelecedParentChangedHandler = (EventHandler)System.Delegate.Combine(OnSelecedParentChangedHandler, value);
+				OnSelecedParentChangedHandler += value;
 			}
 			remove
 			{
-				OnSelecedParentChangedHandler = (EventHandler)System.Delegate.Remove(OnSelecedParentChangedHandler, value);
+				OnSelecedParentChangedHandler -= value;
 			}
 		}
 		protected void SelectedParentChanged()
@@ -420,8 +420,7 @@ namespace SkifteplanPDA
 				result = note["Data"].ToString();
 				result = result.Replace("\r\n", " ");
 				result = result.Replace("  ", " ");
-				int len = result.Length;
-				if(len > 20)
+				if(result.Length > 20)
 				{
 					result = result.Substring(0, 20) + "...";
 				}
@@ -519,9 +518,9 @@ namespace SkifteplanPDA
 			string text = "";
 			if(parentRows.Length == 1)
 			{
-				System.Data.DataRow skifteDetailsForm = parentRows[0];
-				text = skifteDetailsForm["Navn"].ToString();
-				object val = skifteDetailsForm["okologisk"];
+				System.Data.DataRow skifte = parentRows[0];
+				text = skifte["Navn"].ToString();
+				object val = skifte["okologisk"];
 				if(val != System.DBNull.Value)
 				{
 					switch((short)val)
@@ -542,13 +541,13 @@ namespace SkifteplanPDA
 			{
 				System.Collections.Hashtable hash = new System.Collections.Hashtable();
 				int count = 0;
-				foreach(System.Data.DataRow skifteDetailsForm in parentRows)
+				foreach(System.Data.DataRow skifte in parentRows)
 				{
-					if(hash[skifteDetailsForm] == null)
+					if(hash[skifte] == null)
 					{
 						count++;
 					}
-					hash[skifteDetailsForm] = "";
+					hash[skifte] = "";
 				}
 				text = string.Format("{0} skifter, {1} rader", count, parentRows.Length);
 			}
@@ -612,55 +611,55 @@ namespace SkifteplanPDA
 
 		protected void InitializeComboBox(System.Data.DataRow row, string fieldName)
 		{
-			Garnovia.Components.StringShort[] hashValues = app.GetComboValues(row.Table.TableName, fieldName);
-			InitializeComboBoxFromValues(hashValues, row[fieldName]);
+			Garnovia.Components.StringShort[] comboValues = app.GetComboValues(row.Table.TableName, fieldName);
+			InitializeComboBoxFromValues(comboValues, row[fieldName]);
 		}
 		protected void InitializeComboBoxFromSkifteTidspunkt(System.Data.DataRow row, string fieldName)
 		{
 			System.Data.DataRow parent = row.GetParentRow(this.ParentRelationName);
-			Garnovia.Components.StringShort[] hashValues = app.GetSkifteTider(parent);
+			Garnovia.Components.StringShort[] comboValues = app.GetSkifteTider(parent);
 			
-			InitializeComboBoxFromValues(hashValues, row[fieldName]);
+			InitializeComboBoxFromValues(comboValues, row[fieldName]);
 		}
 		protected void InitializeComboBoxFromHDLager(System.Data.DataRow row, string fieldName)
 		{
-			Garnovia.Components.StringInt[] hashValues = new Garnovia.Components.StringInt[((System.Data.InternalDataCollectionBase)app.Hdlager.Rows).Count];
-			for(int i=0 ; i < hashValues.Length; i++)
+			Garnovia.Components.StringInt[] comboValues = new Garnovia.Components.StringInt[app.Hdlager.Rows.Count];
+			for(int i=0 ; i < comboValues.Length; i++)
 			{	
 				System.Data.DataRow foreignKeyRow = app.Hdlager.Rows[i];
-				hashValues[i] = new Garnovia.Components.StringInt((int)foreignKeyRow["id"], foreignKeyRow["Navn"].ToString());
+				comboValues[i] = new Garnovia.Components.StringInt((int)foreignKeyRow["id"], foreignKeyRow["Navn"].ToString());
 			}
-			InitializeComboBoxFromValues(hashValues, row[fieldName]);
+			InitializeComboBoxFromValues(comboValues, row[fieldName]);
 		}
 		protected void InitializeComboBoxFromArbeidsoppgaver(System.Data.DataRow row, string fieldName)
 		{
-			Garnovia.Components.StringInt[] hashValues = new Garnovia.Components.StringInt[((System.Data.InternalDataCollectionBase)app.Arbeidsoppgaver.Rows).Count];
-			for(int i=0 ; i < hashValues.Length; i++)
+			Garnovia.Components.StringInt[] comboValues = new Garnovia.Components.StringInt[app.Arbeidsoppgaver.Rows.Count];
+			for(int i=0 ; i < comboValues.Length; i++)
 			{	
 				System.Data.DataRow foreignKeyRow = app.Arbeidsoppgaver.Rows[i];
-				hashValues[i] = new Garnovia.Components.StringInt((int)foreignKeyRow["id"], foreignKeyRow["Navn"].ToString());
+				comboValues[i] = new Garnovia.Components.StringInt((int)foreignKeyRow["id"], foreignKeyRow["Navn"].ToString());
 			}
-			InitializeComboBoxFromValues(hashValues, row[fieldName]);
+			InitializeComboBoxFromValues(comboValues, row[fieldName]);
 		}
 		protected void InitializeComboBoxFromMineralgjødsellager(System.Data.DataRow row, string fieldName)
 		{
-			Garnovia.Components.StringInt[] hashValues = new Garnovia.Components.StringInt[((System.Data.InternalDataCollectionBase)app.Gjødsel.Rows).Count];
-			for(int i=0 ; i < hashValues.Length; i++)
+			Garnovia.Components.StringInt[] comboValues = new Garnovia.Components.StringInt[app.Gjødsel.Rows.Count];
+			for(int i=0 ; i < comboValues.Length; i++)
 			{	
 				System.Data.DataRow foreignKeyRow = app.Gjødsel.Rows[i];
-				hashValues[i] = new Garnovia.Components.StringInt((int)foreignKeyRow["id"], foreignKeyRow["Navn"].ToString());
+				comboValues[i] = new Garnovia.Components.StringInt((int)foreignKeyRow["id"], foreignKeyRow["Navn"].ToString());
 			}
-			InitializeComboBoxFromValues(hashValues, row[fieldName]);
+			InitializeComboBoxFromValues(comboValues, row[fieldName]);
 		}
 		protected void InitializeComboBoxFromKalklager(System.Data.DataRow row, string fieldName)
 		{
-			Garnovia.Components.StringInt[] hashValues = new Garnovia.Components.StringInt[((System.Data.InternalDataCollectionBase)app.Kalk.Rows).Count];
-			for(int i=0 ; i < hashValues.Length; i++)
+			Garnovia.Components.StringInt[] comboValues = new Garnovia.Components.StringInt[app.Kalk.Rows.Count];
+			for(int i=0 ; i < comboValues.Length; i++)
 			{	
 				System.Data.DataRow foreignKeyRow = app.Kalk.Rows[i];
-				hashValues[i] = new Garnovia.Components.StringInt((int)foreignKeyRow["id"], foreignKeyRow["Navn"].ToString());
+				comboValues[i] = new Garnovia.Components.StringInt((int)foreignKeyRow["id"], foreignKeyRow["Navn"].ToString());
 			}
-			InitializeComboBoxFromValues(hashValues, row[fieldName]);
+			InitializeComboBoxFromValues(comboValues, row[fieldName]);
 		}
 		protected string SkifteNavnListe(DataRowPlaceHolder pl)
 		{
@@ -668,13 +667,13 @@ namespace SkifteplanPDA
 			System.Collections.Hashtable hash = new System.Collections.Hashtable(10);
 			foreach(System.Data.DataRow row in pl.GetParentRows(this.ParentRelationName))
 			{
-				string foreignKeyValue = row["Navn"].ToString();
-				if(hash[foreignKeyValue] == null)
+				string navn = row["Navn"].ToString();
+				if(hash[navn] == null)
 				{
 					if(result != "")
 						result += ", ";
-					result += foreignKeyValue;
-					hash[foreignKeyValue] = "";
+					result += navn;
+					hash[navn] = "";
 				}
 			}
 			return result;
@@ -800,7 +799,7 @@ namespace SkifteplanPDA
 
 		protected void GetGridCellComboValue(DataRowPlaceHolder row, string fieldName, Garnovia.Components.Controls.GridRequest gridRequest)
 		{
-			string foreignTableName = row.dataRows[0].Table.TableName;
+			string tableName = row.dataRows[0].Table.TableName;
 			object val = row[fieldName];
 			if(val == DBVariant.Value)
 			{
@@ -808,18 +807,18 @@ namespace SkifteplanPDA
 			}
 			else if(val != System.DBNull.Value)
 			{
-				gridRequest.text = app.LongNameByValue(foreignTableName, fieldName, val.ToString());
+				gridRequest.text = app.LongNameByValue(tableName, fieldName, val.ToString());
 			}
 			gridRequest.gridFormat.hasComboBox = true;
 		}
 
 		protected void GetGridCellComboValue(System.Data.DataRow row, string fieldName, Garnovia.Components.Controls.GridRequest gridRequest)
 		{
-			string foreignTableName = row.Table.TableName;
+			string tableName = row.Table.TableName;
 			object val = row[fieldName];
 			if(val != System.DBNull.Value)
 			{
-				gridRequest.text = app.LongNameByValue(foreignTableName, fieldName, val.ToString());
+				gridRequest.text = app.LongNameByValue(tableName, fieldName, val.ToString());
 			}
 			gridRequest.gridFormat.hasComboBox = true;
 		}
