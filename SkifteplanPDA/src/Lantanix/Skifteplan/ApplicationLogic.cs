@@ -16,7 +16,7 @@ namespace Lantanix.Skifteplan
         private Garnovia.Components.FileTriggerCE fileTrigger;
 
         // Buffer that stores results from ShortNameByValue and LongNameByValue
-        Hashtable shortNameLookup = new Hashtable();
+        Hashtable comboNameLookup = new Hashtable();
 
         public ApplicationLogic(string name, string path)
             : base(name)
@@ -73,12 +73,6 @@ namespace Lantanix.Skifteplan
 
         public System.Data.DataTable GetChildRecords(int[] skifteID, string tableName)
         {
-            string str = "";
-            foreach (int i in skifteID)
-            {
-                str += i.ToString() + " ";
-            }
-
             DataTable dt = dataset.Tables[tableName].Clone();
 
             string where = "";
@@ -110,13 +104,7 @@ namespace Lantanix.Skifteplan
 
         public void SaveChildRecords(int[] skifteID, System.Data.DataTable childRecords)
         {
-            string str = "";
             string tableName = childRecords.TableName;
-
-            foreach (int i in skifteID)
-            {
-                str += i.ToString() + " ";
-            }
 
             // delete marked rows, add new rows and update changed rows
             DataRow[] rowsToDelete;
@@ -288,8 +276,7 @@ namespace Lantanix.Skifteplan
 
         public bool IsMixture(DataRow plvernRow)
         {
-            bool isMix = plvernRow.GetChildRows("plvernblanding").Length > 0;
-            return isMix;
+            return plvernRow.GetChildRows("plvernblanding").Length > 0;
         }
 
         public DataTable Blanding
@@ -420,11 +407,11 @@ namespace Lantanix.Skifteplan
         public string ShortNameByValue(string tableName, string fieldName, string Value)
         {
             // Speedup for repeated similar lookups
-            string originalName = string.Format("{0}_{1}_{2}'", tableName, fieldName, Value);
-            object _shortName = shortNameLookup[originalName];
-            if (_shortName != null)
+            string lookupKey = string.Format("{0}_{1}_{2}'", tableName, fieldName, Value);
+            object cachedName = comboNameLookup[lookupKey];
+            if (cachedName != null)
             {
-                return _shortName.ToString();
+                return cachedName.ToString();
             }
 
             DataRow comboRow = ComboRowByValue(tableName, fieldName, Value);
@@ -435,18 +422,18 @@ namespace Lantanix.Skifteplan
                 return "";
             }
 
-            shortNameLookup[originalName] = comboRow["Kortnavn"].ToString();
+            comboNameLookup[lookupKey] = comboRow["Kortnavn"].ToString();
             return comboRow["Kortnavn"].ToString();
         }
 
         public string LongNameByValue(string tableName, string fieldName, string Value)
         {
             // Speedup for repeated similar lookups
-            string originalName = string.Format("{0}_{1}_{2}'_long", tableName, fieldName, Value);
-            object _shortName = shortNameLookup[originalName];
-            if (_shortName != null)
+            string lookupKey = string.Format("{0}_{1}_{2}'_long", tableName, fieldName, Value);
+            object cachedName = comboNameLookup[lookupKey];
+            if (cachedName != null)
             {
-                return _shortName.ToString();
+                return cachedName.ToString();
             }
 
             DataRow comboRow = ComboRowByValue(tableName, fieldName, Value);
@@ -457,7 +444,7 @@ namespace Lantanix.Skifteplan
                 return "";
             }
 
-            shortNameLookup[originalName] = comboRow["Langtnavn"].ToString();
+            comboNameLookup[lookupKey] = comboRow["Langtnavn"].ToString();
             return comboRow["Langtnavn"].ToString();
         }
 
@@ -559,10 +546,7 @@ namespace Lantanix.Skifteplan
         {
             get
             {
-                object o = Egenskaper.Rows[0]["Aar"];
-                short res = (short)o;
-
-                return res;
+                return (short)Egenskaper.Rows[0]["Aar"];
             }
         }
 
