@@ -25,12 +25,12 @@ namespace Garnovia.Components
 
 		public Log(string logFilePath, int logLevel)
 		{
-			string path2=Path.GetDirectoryName(logFilePath);
+			string directory=Path.GetDirectoryName(logFilePath);
 
 			// Make sure path exists
-			if (path2!="" && ! Directory.Exists(path2))
+			if (directory!="" && ! Directory.Exists(directory))
 			{
-				Directory.CreateDirectory(path2);
+				Directory.CreateDirectory(directory);
 			}
 			this.logFilePath=logFilePath;
 

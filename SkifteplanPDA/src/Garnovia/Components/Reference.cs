@@ -182,7 +182,7 @@ namespace Garnovia.Components
 		{
 			UpdateDataSet(row,false);	// Clear dataset and load contents for this row. Always reload the dataset, the user may have made changes without updating the dataset
 
-			DataRow refconrow=GetReferenceContext(reference,context);
+			GetReferenceContext(reference,context);
 
 			UpdateDataSet(row,true);
 
