@@ -127,7 +127,7 @@ namespace SkifteplanPDA
 		private void GenerateCalendarData()
 		{
 			DateTime firstDay = new DateTime((int)Year.Value, Month, 1);
-			DateTime currentDate = firstDay.AddDays(0);
+			DateTime currentDate = firstDay;
 			while (currentDate.DayOfWeek != DayOfWeek.Monday)
 				currentDate = currentDate.AddDays(-1);
 			firstDate = currentDate;

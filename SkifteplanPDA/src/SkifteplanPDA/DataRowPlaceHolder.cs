@@ -8,7 +8,7 @@ namespace SkifteplanPDA
     {
         public int rowCount = 0;
         public DataRow[] dataRows = new DataRow[1];
-        private Hashtable ht = new Hashtable(50);
+        private Hashtable fieldValues = new Hashtable(50);
 
 
         public System.Data.DataTable Table
@@ -31,7 +31,7 @@ namespace SkifteplanPDA
                     dataRows[i] = oldRows[i];
             }
             dataRows[rowCount++] = row;
-            ht.Clear();
+            fieldValues.Clear();
         }
 
         public void Delete()
@@ -53,7 +53,7 @@ namespace SkifteplanPDA
             get
             {
                 fieldName = fieldName.ToLower();
-                object obj = ht[fieldName];
+                object obj = fieldValues[fieldName];
                 if (obj == null)
                 {
                     obj = dataRows[0][fieldName];
@@ -65,14 +65,14 @@ namespace SkifteplanPDA
                             break;
                         }
                     }
-                    ht[fieldName] = obj;
+                    fieldValues[fieldName] = obj;
                 }
                 return obj;
             }
             set
             {
                 fieldName = fieldName.ToLower();
-                ht[fieldName] = value;
+                fieldValues[fieldName] = value;
                 for (int i = 0; i < rowCount; i++)
                     dataRows[i][fieldName] = value;
             }
